@@ -1,5 +1,3 @@
-using GALTAVEL;
-using T0Code;
 
 namespace Core.BaseBroker
 {

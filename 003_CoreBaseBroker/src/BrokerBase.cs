@@ -426,7 +426,9 @@ namespace Core.BaseBroker
             if (_jobBgn >= 0 && _jobEnd >= 0)
             {
                 _jobTimer.Interval = 60 * 1000;
+                _jobTimer.Elapsed -= _jobTimer_Elapsed;
                 _jobTimer.Elapsed += _jobTimer_Elapsed;
+                _jobTimer.Start();
             }
             else
             {
@@ -526,12 +528,15 @@ namespace Core.BaseBroker
         /// </summary>
         private void doTimeoutTimer()
         {
+            // A new timer is built and started on every connect, with the interval in milliseconds;
+            // the one from the previous connect is stopped first.
+            _timeoutTimer?.Stop();
             if (_timeout != 0)
             {
-                // A new timer is built on every connect, with the interval in milliseconds.
                 _timeoutTimer = new System.Timers.Timer();
                 _timeoutTimer.Interval = _timeout;
                 _timeoutTimer.Elapsed += new System.Timers.ElapsedEventHandler(timeoutTimer_Elapsed);
+                _timeoutTimer.Start();
             }
         }
 

@@ -182,9 +182,9 @@ namespace Core.BaseBroker
             if (!_brokerTypes.TryGetValue(brokerType, out broker))
                 throw new ArgumentException(string.Format("{0} 不存在或未註冊", brokerType));
 
-            // Returns the type name that was passed in, because _brokerTypes is keyed by
-            // Type.Name; the display name is not looked up.
-            return broker.Name;
+            // The display name the type was registered under, as FutureTypeInfos and
+            // StockTypeInfos list it.
+            return _futrueBrokerTypes.Concat(_stockBrokerTypes).First(o => o.Value == broker).Key;
         }
 
         /// <summary>

@@ -144,6 +144,7 @@ namespace Core.BaseBroker
         Stock,
         Future,
         Option,
+        Both,
     }
     
     public enum Condition

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using IniTool;
 using System.Threading;
 
 namespace Core.BaseBroker
@@ -109,7 +108,7 @@ namespace Core.BaseBroker
         }
 
         /// <summary>
-        /// Every 3 seconds, reports each Idle sending order older than 5 seconds once;
+        /// Every 3 seconds, reports each Sending order older than 5 seconds once;
         /// TimeoutOrders keeps it from being reported again.
         /// </summary>
         private void checkSendingOrders_Onthread()
@@ -118,7 +117,7 @@ namespace Core.BaseBroker
             {
                 foreach (var ord in _sendingOrders.Orders)
                 {
-                    if (ord.Value.State == OrderState.Idle &&
+                    if (ord.Value.State == OrderState.Sending &&
                         DateTime.Now - ord.Value.SendingTime > TimeSpan.FromSeconds(5) &&
                         !TimeoutOrders.Contains(ord.Value))
                     {

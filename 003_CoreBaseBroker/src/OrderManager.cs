@@ -50,9 +50,9 @@ namespace Core.BaseBroker
         {
             while (true)
             {
-                // An order counts as timed out when it is still Idle 5 seconds after sending; with
+                // An order counts as timed out when it is still Sending 5 seconds after sending; with
                 // the 3 second sleep it is reported between 5 and about 8 seconds after sending.
-                var existsOrder = from o in _sendingOrders.Values where o.State == OrderState.Idle && (DateTime.Now - o.SendingTime) > TimeSpan.FromSeconds(5) select o;
+                var existsOrder = from o in _sendingOrders.Values where o.State == OrderState.Sending && (DateTime.Now - o.SendingTime) > TimeSpan.FromSeconds(5) select o;
                 // Materialized before the loop so the event handlers do not run against a live
                 // query.
                 var timeoutOrders = existsOrder.ToArray( );
@@ -252,7 +252,7 @@ namespace Core.BaseBroker
                 order.LastTime = DateTime.Now;
                 ret = true;
             }
-            if (_replyOrders.TryGetValue( key, out order ))
+            if (!ret && _replyOrders.TryGetValue( key, out order ))
             {
                 _replyOrders.Remove( key );
                 order.State = state;

@@ -1,4 +1,3 @@
-using Com.Pelvadex;
 using Core.BaseBroker;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using Com.Pelvadex;
 
 namespace Core.BaseBroker
 {

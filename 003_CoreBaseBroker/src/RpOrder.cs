@@ -1,5 +1,4 @@
 using System;
-using Com.Pelvadex;
 using Core.BaseBroker;
 
 namespace Core.BaseBroker

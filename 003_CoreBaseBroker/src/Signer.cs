@@ -135,7 +135,7 @@ namespace Core.BaseBroker
 
             // Decodes and checks the signature just made; a failure throws and yields an empty
             // result.
-            TestVerify(result);
+            TestVerify(result, messageBytes);
 
 
          }
@@ -164,9 +164,10 @@ namespace Core.BaseBroker
          return encoded;
       }
       //驗證簽章
-      private void TestVerify(string signedBase64)
+      private void TestVerify(string signedBase64, byte[] messageBytes)
       {
-         var newSignedCms = new SignedCms();
+         // Decoded with the signed text and the same detached setting that Sign used.
+         var newSignedCms = new SignedCms(new ContentInfo(messageBytes), IsDetachContent_);
          var decoded = Convert.FromBase64String(signedBase64);
          newSignedCms.Decode(decoded);
          // True checks only the signature, not the certificate chain.

@@ -606,6 +606,7 @@ namespace Core.BaseBroker
                 YYYYMM = yyyymm;
                 SymbolID2 = id;
                 YYYYMM2 = yyyymm2;
+                Side2 = BrokerSymbolSide2.SideIsLeg2;
                 return;
             }
 
@@ -634,7 +635,7 @@ namespace Core.BaseBroker
                 string id = str.Substring(0, 3);
                 string id2 = str.Substring(6, 3);
                 int yyyymm = ParseTaiwanFutureYYYYMM(str[4], str[3]);
-                int yyyymm2 = ParseTaiwanFutureYYYYMM(str[10], str[9]);
+                int yyyymm2 = ParseTaiwanFutureYYYYMM(str[11], str[10]);
                 SymbolID = id;
                 Market = MarketType.TwFut;
                 Cate = CommodityCategory.Future;
@@ -702,8 +703,10 @@ namespace Core.BaseBroker
                 OptType = optType;
                 OptStrikPrice = strike;
                 SymbolID2 = id;
+                YYYYMM2 = yyyymm;
                 Side2 = BrokerSymbolSide2.SideIsLeg2;
                 OptStrikPrice2 = strike2;
+                OptType2 = optType;
                 return;
             }
 
@@ -898,8 +901,9 @@ namespace Core.BaseBroker
                     case MonthFormat.mYY:
                         tail = code.Substring(code.Length - 3);
                         root = code.Substring(0, code.Length - 3);
+                        // Month letters are read with the table YMtoCode writes for the market.
                         if (tail.Length == 3 && int.TryParse(tail.Substring(1, 2), out yy))
-                            mm = GetFutureDeliveryMonthCode(tail[0]);
+                            mm = Market == MarketType.FrFut ? GetFutureDeliveryMonthCode(tail[0]) : GetTaiwanFuturesDeliveryMonthCode(tail[0]);
                         break;
                     case MonthFormat.mY:
                         tail = code.Substring(code.Length - 2);
@@ -907,7 +911,7 @@ namespace Core.BaseBroker
                         if (tail.Length == 2 && int.TryParse(tail.Substring(1, 1), out yy))
                         {
                             yy += DateTime.Today.Year / 10 % 10 * 10;
-                            mm = GetTaiwanFuturesDeliveryMonthCode(tail[0]);
+                            mm = Market == MarketType.FrFut ? GetFutureDeliveryMonthCode(tail[0]) : GetTaiwanFuturesDeliveryMonthCode(tail[0]);
                         }
                         break;
                     case MonthFormat.mm:

@@ -1,6 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.CompilerServices;
-using System.Windows.Forms;
 using System.Xml.Serialization;
 
 namespace libOrderVerifyApi
