@@ -450,7 +450,7 @@ namespace Core.BaseBroker
             // 0300 ~ 0400 (區間內有效)
             bool jobOk =
                 (_jobBgn < _jobEnd && _jobBgn < akt && akt < _jobEnd) ||
-                (_jobBgn > _jobEnd && (akt < _jobBgn || _jobEnd < akt));
+                (_jobBgn > _jobEnd && (akt > _jobBgn || akt < _jobEnd));
             //進行連線
             if (jobOk)
             {
