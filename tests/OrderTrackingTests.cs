@@ -99,6 +99,22 @@ namespace Tests
         }
 
         [Fact]
+        public void OrderListReportsAnUnansweredSendOnce()
+        {
+            var list = new OrderList();
+            var timedOut = new List<Order>();
+            list.OnSendingOrderTimeout += o => timedOut.Add(o);
+            var late = new Order();
+            var answered = new Order();
+            list.SendOrderWork("L1", ref late);
+            list.SendOrderWork("L2", ref answered);
+            list.ReportOrderWork("W2", "L2");
+            Assert.True(Wait.Until(() => timedOut.Count > 0, 10000));
+            System.Threading.Thread.Sleep(3500);
+            Assert.Same(late, Assert.Single(timedOut));
+        }
+
+        [Fact]
         public void UnmappedReportIsMergedIntoItsOrderWhenItArrives()
         {
             var working = new WorkingOrders();

@@ -6,13 +6,13 @@ using System.Threading;
 namespace Core.BaseBroker
 {
     /// <summary>
-    /// Tracks orders waiting for acknowledgement and orders already working; the polling thread is
-    /// created but never started here.
+    /// Tracks orders waiting for acknowledgement and orders already working; the polling thread
+    /// starts with the list, in the background.
     /// </summary>
     public class OrderList
     {
         Thread checkSendingOrders;
-        public OrderList() { checkSendingOrders = new Thread(checkSendingOrders_Onthread); }
+        public OrderList() { checkSendingOrders = new Thread(checkSendingOrders_Onthread) { IsBackground = true }; checkSendingOrders.Start(); }
         /// <summary>
         /// Clearing the flag lets the polling loop end on its next pass.
         /// </summary>
