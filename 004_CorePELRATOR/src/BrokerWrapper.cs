@@ -1,5 +1,3 @@
-using Core.BaseBroker;
-
 namespace Core.PELRATOR
 {
     /// <summary>
