@@ -106,10 +106,7 @@ namespace Tests
         public string ConnectParam_2 => "";
         public IBrokerConnectParam CloneConnectParam() => new BrokerConnectParam(this);
     }
-}
 
-namespace Tests
-{
     public static class Wait
     {
         public static bool Until(System.Func<bool> cond, int ms = 5000)
