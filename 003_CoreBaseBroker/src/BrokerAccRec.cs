@@ -20,8 +20,8 @@ namespace Core.BaseBroker
         /// </summary>
         private static SortedList<string, AccRec> _GLOBAL_ACCRECS = new SortedList<string, AccRec>();
         /// <summary>
-        /// Serialises creation in _GLOBAL_ACCRECS, so two threads fetching the same new key end up
-        /// sharing one AccRec instance.
+        /// Serialises every lookup and creation in _GLOBAL_ACCRECS, so two threads fetching the same
+        /// new key end up sharing one AccRec instance and no lookup reads the list mid-insert.
         /// </summary>
         private static object _LOCKER = new object();
 
@@ -120,7 +120,9 @@ namespace Core.BaseBroker
             AccRec accRec;
             string accKey = GenerateAccKey(param.BranchNo, param.AccNo, param.SubNo);
 
-            if (!AccRec._GLOBAL_ACCRECS.TryGetValue(accKey, out accRec))
+            bool found;
+            lock (_LOCKER) found = AccRec._GLOBAL_ACCRECS.TryGetValue(accKey, out accRec);
+            if (!found)
             {
                 lock (_LOCKER)
                 {
@@ -241,7 +243,7 @@ namespace Core.BaseBroker
             AccRec result;
             // Returns null when the key is absent. A null key throws ArgumentNullException from
             // the sorted list.
-            _GLOBAL_ACCRECS.TryGetValue(accKey, out result);
+            lock (_LOCKER) _GLOBAL_ACCRECS.TryGetValue(accKey, out result);
             return result;
         }
 

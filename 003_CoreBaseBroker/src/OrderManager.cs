@@ -15,7 +15,8 @@ namespace Core.BaseBroker
     /// <summary>
     /// Moves each order through three stages keyed by different ids: sending (sendingKey),
     /// acknowledged (ackKey), replied (replyKey). A background thread flags sending orders that
-    /// stay unacknowledged.
+    /// stay unacknowledged; it and the callers that change the sending or timed-out orders lock
+    /// _sendingOrders.
     /// </summary>
     public class OrderManager<TOrder> where TOrder : Order
     {
@@ -55,11 +56,15 @@ namespace Core.BaseBroker
                 var existsOrder = from o in _sendingOrders.Values where o.State == OrderState.Sending && (DateTime.Now - o.SendingTime) > TimeSpan.FromSeconds(5) select o;
                 // Materialized before the loop so the event handlers do not run against a live
                 // query.
-                var timeoutOrders = existsOrder.ToArray( );
+                TOrder[] timeoutOrders;
+                lock (_sendingOrders) timeoutOrders = existsOrder.ToArray( );
                 foreach (var ord in timeoutOrders)
                 {
-                    if (_timeoutOrders.ContainsKey( ord.SendingKey )) continue;
-                    _timeoutOrders.Add( ord.SendingKey, ord );
+                    lock (_sendingOrders)
+                    {
+                        if (_timeoutOrders.ContainsKey( ord.SendingKey )) continue;
+                        _timeoutOrders.Add( ord.SendingKey, ord );
+                    }
                     if (OnSendingOrderTimeout != null) OnSendingOrderTimeout( ord );
                 }
                 Thread.Sleep( 3000 );
@@ -105,7 +110,7 @@ namespace Core.BaseBroker
         /// <summary>Orders that timed out waiting acknowledgements.</summary>
         public ReadOnlyCollection<TOrder> TimeoutOrders
         {
-            get { return new ReadOnlyCollection<TOrder>( _timeoutOrders.Values.ToList( ) ); }
+            get { lock (_sendingOrders) return new ReadOnlyCollection<TOrder>( _timeoutOrders.Values.ToList( ) ); }
         }
         #endregion
 
@@ -205,13 +210,16 @@ namespace Core.BaseBroker
         /// </summary>
         public bool OnOrderSend( string sendingKey, OrderState state, TOrder order )
         {
-            if (string.IsNullOrEmpty( sendingKey ) || _sendingOrders.ContainsKey( sendingKey ))
-                return false;
-            order.SendingKey = sendingKey;
-            order.State = state;
-            order.SendingTime = DateTime.Now;
-            _sendingOrders.Add( sendingKey, order );
-            return true;
+            lock (_sendingOrders)
+            {
+                if (string.IsNullOrEmpty( sendingKey ) || _sendingOrders.ContainsKey( sendingKey ))
+                    return false;
+                order.SendingKey = sendingKey;
+                order.State = state;
+                order.SendingTime = DateTime.Now;
+                _sendingOrders.Add( sendingKey, order );
+                return true;
+            }
         }
 
         /// <summary>
@@ -222,14 +230,17 @@ namespace Core.BaseBroker
         public bool OnOrderAck( string sendingKey, string ackKey, OrderState state, out TOrder order )
         {
             order = default( TOrder );
-            if (string.IsNullOrEmpty( sendingKey ) || !_sendingOrders.TryGetValue( sendingKey, out order ))
-                return false;
-            order.AckKey = ackKey;
-            order.State = state;
-            order.LastTime = DateTime.Now;
-            _sendingOrders.Remove( sendingKey );
-            if (_timeoutOrders.ContainsKey( sendingKey ))
-                _timeoutOrders.Remove( sendingKey );
+            lock (_sendingOrders)
+            {
+                if (string.IsNullOrEmpty( sendingKey ) || !_sendingOrders.TryGetValue( sendingKey, out order ))
+                    return false;
+                order.AckKey = ackKey;
+                order.State = state;
+                order.LastTime = DateTime.Now;
+                _sendingOrders.Remove( sendingKey );
+                if (_timeoutOrders.ContainsKey( sendingKey ))
+                    _timeoutOrders.Remove( sendingKey );
+            }
             if ((state == OrderState.SendOk || state == OrderState.Canceling) && !string.IsNullOrEmpty( ackKey ))
                 _ackOrders.Add( ackKey, order );
             return true;
@@ -320,8 +331,9 @@ namespace Core.BaseBroker
             if (null == order) return;
             if (order.IsWorkingOrder) return; // 仍在工作中的委託
 
-            if (order.SendingKey != null && _sendingOrders.ContainsKey( order.SendingKey ))
-                _sendingOrders.Remove( order.SendingKey );
+            lock (_sendingOrders)
+                if (order.SendingKey != null && _sendingOrders.ContainsKey( order.SendingKey ))
+                    _sendingOrders.Remove( order.SendingKey );
             if (order.AckKey != null && _ackOrders.ContainsKey( order.AckKey ))
                 _ackOrders.Remove( order.AckKey );
             if (order.ReplyKey != null && _replyOrders.ContainsKey( order.ReplyKey ))
