@@ -72,11 +72,14 @@ namespace Core.BaseBroker
       {
          Order order = null;
          // The first search key found in the order index wins; returns null when none match.
-         foreach (var searchkey in reply.SearchKeys)
+         lock (_orderLock)
          {
-            if (_orders.TryGetValue(searchkey, out order))
+            foreach (var searchkey in reply.SearchKeys)
             {
-               break;
+               if (_orders.TryGetValue(searchkey, out order))
+               {
+                  break;
+               }
             }
          }
          return order;
@@ -90,7 +93,9 @@ namespace Core.BaseBroker
       /// <returns></returns>
       private ReplyWork TryGetReply(ReplyType type, string key)
       {
-         _replies[type].TryGetValue(key, out ReplyWork reply);
+         ReplyWork reply = null;
+         // A reply without a report key has nothing pooled under it.
+         lock (_orderLock) if (key != null) _replies[type].TryGetValue(key, out reply);
          return reply;
       }
 
@@ -155,10 +160,11 @@ namespace Core.BaseBroker
                lock (_orderLock)
                {
                   // Indexing the order under ReportKey lets later reply types that carry only that
-                  // key find the order.
+                  // key find the order; an order a follow-up reply has already finished is not
+                  // indexed again.
                   if (!string.IsNullOrEmpty(reply.ReportKey))
                   {
-                     if (!_orders.ContainsKey(reply.ReportKey))
+                     if (!_orders.ContainsKey(reply.ReportKey) && _orders.ContainsValue(order))
                      {
                         _orders.Add(reply.ReportKey, order);//新增專用索引Key:實時回報
                      }
@@ -198,14 +204,16 @@ namespace Core.BaseBroker
       /// <param name="order"></param>
       private void CompleteOrder(Order order)
       {
-         // Only keys recorded in ReplyKeys are removed; a ReportKey index added during processing
-         // stays until Clear.
+         // Keys recorded in ReplyKeys are removed, and so is any ReportKey index added during
+         // processing.
          lock (_orderLock)
          {
             foreach (var reply in order.ReplyKeys)
             {
                _orders.Remove(reply.Value);
             }
+            foreach (var key in _orders.Where(o => o.Value == order).Select(o => o.Key).ToArray())
+               _orders.Remove(key);
          }
       }
 
@@ -215,12 +223,15 @@ namespace Core.BaseBroker
       /// <param name="reply"></param>
       private void CompleteReply(ReplyWork reply)
       {
-         // The reply pools are touched only from the worker thread, so they take no lock, but
-         // Clear does not follow this.
+         // The reply pools are touched from the worker thread and by Clear, so both take
+         // _orderLock.
          var dicReply = _replies[reply.ReplyType];
-         foreach (var searchkey in reply.SearchKeys)
+         lock (_orderLock)
          {
-            dicReply.Remove(searchkey);
+            foreach (var searchkey in reply.SearchKeys)
+            {
+               dicReply.Remove(searchkey);
+            }
          }
       }
 
@@ -231,11 +242,14 @@ namespace Core.BaseBroker
       private void InsertReply(ReplyWork reply)
       {
          // An earlier reply with the same key stays; this one is kept only under keys still free.
-         foreach (var key in reply.SearchKeys)
+         lock (_orderLock)
          {
-            if (!_replies[reply.ReplyType].ContainsKey(key))
+            foreach (var key in reply.SearchKeys)
             {
-               _replies[reply.ReplyType].Add(key, reply);
+               if (!_replies[reply.ReplyType].ContainsKey(key))
+               {
+                  _replies[reply.ReplyType].Add(key, reply);
+               }
             }
          }
       }
@@ -295,22 +309,25 @@ namespace Core.BaseBroker
       /// </summary>
       private void ReplyGC()
       {
-         foreach (var container in _replies)
+         lock (_orderLock)
          {
-            var pool = container.Value;
-            var removeKeys = new List<string>();
-            foreach (var re in pool)
+            foreach (var container in _replies)
             {
-               // Replies past ObsoleteTime are removed; keys are gathered first because a
-               // dictionary cannot change while it is enumerated.
-               if (re.Value.ObsoleteTime < DateTime.Now)
+               var pool = container.Value;
+               var removeKeys = new List<string>();
+               foreach (var re in pool)
                {
-                  removeKeys.Add(re.Key);
+                  // Replies past ObsoleteTime are removed; keys are gathered first because a
+                  // dictionary cannot change while it is enumerated.
+                  if (re.Value.ObsoleteTime < DateTime.Now)
+                  {
+                     removeKeys.Add(re.Key);
+                  }
                }
-            }
-            foreach (var key in removeKeys)
-            {
-               pool.Remove(key);
+               foreach (var key in removeKeys)
+               {
+                  pool.Remove(key);
+               }
             }
          }
          LastWorkTime = DateTime.Now;
