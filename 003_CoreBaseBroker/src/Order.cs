@@ -669,7 +669,7 @@ namespace Core.BaseBroker
             // zero.
             var dealPri = thisQuantity == 0 ? 0 : thisMoney / thisQuantity;
 
-            dealOrder.DealNo = this.OrderID.ToString();
+            dealOrder.DealNo = this.TradeID.ToString();
             dealOrder.OrderNo = this.OrderNo;
             dealOrder.FilledQty = this.FilledQuantity;
             dealOrder.FilledAmount = this.FilledAmount;

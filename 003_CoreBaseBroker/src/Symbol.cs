@@ -407,6 +407,15 @@ namespace Core.BaseBroker
                 }
 
                 leg = legs[1];
+                // A trailing ".EXCH" after the second leg, as SymbolCode writes a foreign spread,
+                // belongs to the whole spread.
+                int exchPos = leg.LastIndexOf('.');
+                if (exchPos >= 0 && exchPos + 1 < leg.Length && char.IsLetter(leg[exchPos + 1]))
+                {
+                    M_Exchange = leg.Substring(exchPos + 1);
+                    Market = MarketType.FrFut;
+                    leg = leg.Substring(0, exchPos);
+                }
                 dotPos = leg.IndexOf('.');
                 // A second leg with no root, or starting with a dot, reuses the first root.
                 if (dotPos <= 0)
@@ -711,7 +720,7 @@ namespace Core.BaseBroker
             }
 
             // The second leg carries no strike, so it takes the first leg's strike.
-            Regex optionCrossReg = new Regex("^[A-Z]{2}[A-Z1-5][0-9]{5}[A-X][0-9]/[A-Z]{2}[A-Z1-5][A-X][0-5]$");
+            Regex optionCrossReg = new Regex("^[A-Z]{2}[A-Z1-5][0-9]{5}[A-X][0-9]/[A-Z]{2}[A-Z1-5][A-X][0-9]$");
             if (optionCrossReg.IsMatch(str))
             {
                 string id = str.Substring(0, 3);

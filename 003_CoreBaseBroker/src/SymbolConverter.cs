@@ -59,9 +59,11 @@ namespace Core.BaseBroker
 
       protected override void InitializeOrderSymbolConverter(XmlDocument data)
       {
-         // Each child of the root is one entry; a missing FenviviaID or BrokerID stays empty.
+         // Each child element of the root is one entry, comments are skipped; a missing FenviviaID
+         // or BrokerID stays empty.
          foreach (XmlNode cn in data.DocumentElement.ChildNodes)
          {
+            if (cn.NodeType != XmlNodeType.Element) continue;
             var item = new SymbolConvertInfo();
             foreach (XmlNode item1 in cn.ChildNodes)
             {

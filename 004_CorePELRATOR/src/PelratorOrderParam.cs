@@ -98,9 +98,9 @@ namespace Core.PELRATOR
         {
             string accts = "";
             string delimiter = "";
-            // Throws if AccountInfos or OrderSymbolInfos is null; the parameterless constructor
-            // leaves both unset.
-            foreach (var acct in this.AccountInfos)
+            // A null AccountInfos or OrderSymbolInfos, as the constructors may leave them, lists
+            // nothing.
+            foreach (var acct in this.AccountInfos ?? new OrderAccountInfo[0])
             {
                 accts += delimiter + acct.Key;
                 delimiter = "|";
@@ -108,7 +108,7 @@ namespace Core.PELRATOR
 
             string symbs = "";
             delimiter = "";
-            foreach (var symb in this.OrderSymbolInfos)
+            foreach (var symb in this.OrderSymbolInfos ?? new OrderSymbolInfo[0])
             {
                 symbs += string.Format("{0}{1}({2}, {3}, {4})", delimiter, symb.SymbolName, symb.BS, symb.MultiplePrice, symb.Qty);
                 delimiter = "|";
