@@ -57,7 +57,7 @@ namespace Tests
         {
             var b = new TestBroker { Id = "CONV" };
             File.WriteAllText(AppDomain.CurrentDomain.BaseDirectory + "CONV_ConvertSheet.xml",
-                "<Sheet><Item><FenviviaID>TXF.2706</FenviviaID><BrokerID>FITX07</BrokerID></Item></Sheet>");
+                "<Sheet><!-- futures --><Item><FenviviaID>TXF.2706</FenviviaID><BrokerID>FITX07</BrokerID></Item><!-- end --></Sheet>");
             b.Init("title");
             Assert.Equal("FITX07", b.Converter.GetConvertedSymbolID_KWToBK("TXF.2706"));
             Assert.Equal("TXF.2706", b.Converter.GetConvertedSymbolID_BKToKW("FITX07"));
@@ -99,15 +99,24 @@ namespace Tests
         {
             var inside = new TestBroker();
             var outside = new TestBroker();
+            var wrapped = new TestBroker();
             inside.SetConnectJob(0, $"{Hhmm(-120):D4}~{Hhmm(120):D4}");
             outside.SetConnectJob(0, $"{Hhmm(120):D4}~{Hhmm(240):D4}");
+            // Begin after end wraps past midnight, and this one leaves out the hours around now.
+            wrapped.SetConnectJob(0, $"{Hhmm(120):D4}~{Hhmm(-120):D4}");
+            Assert.True(inside.Connect(new ConnectParam()));
             Assert.True(inside.Connect(new ConnectParam()));
             Assert.True(outside.Connect(new ConnectParam()));
+            Assert.True(wrapped.Connect(new ConnectParam()));
             Assert.Equal(0, inside.ConnectCount);
             Assert.True(Wait.Until(() => inside.ConnectCount > 0, 70000));
+            System.Threading.Thread.Sleep(500);
+            Assert.Equal(1, inside.ConnectCount);
             Assert.Equal(0, outside.ConnectCount);
+            Assert.Equal(0, wrapped.ConnectCount);
             inside.Disconnect();
             outside.Disconnect();
+            wrapped.Disconnect();
         }
 
         [Fact]
@@ -141,6 +150,21 @@ namespace Tests
             Assert.Equal(new[] { OrderState.SendOk, OrderState.OrderOk, OrderState.PartDeal, OrderState.DealAll }, b.States);
             Assert.Equal("N1", order.OrderNo);
             Assert.Equal(2, order.DealList.Count);
+
+            // A full deal that comes before its order reply still finishes the order in the pool.
+            var early = new Order { AccRec = Acc, O_Quantity = 1 };
+            var earlyId = b.SendOrder(early);
+            b.Pool.SendWork(ReplyWork.BuildSendOKReply(earlyId, "ACK2", "ok", null));
+            b.Pool.SendWork(ReplyWork.BuildDealReply("RPL2", 1, 18000, DateTime.Now, "deal", null));
+            b.Pool.SendWork(ReplyWork.BuildOrderOKReply("ACK2", "RPL2", "N2", "ok", null));
+            Assert.True(Wait.Until(() => early.State == OrderState.DealAll));
+            System.Threading.Thread.Sleep(200);
+            Assert.Empty(b.Pool.WorkingOrders);
+
+            // A send reply without an ack key leaves the pool working for the next order.
+            var noAck = new Order { AccRec = Acc };
+            b.Pool.SendWork(ReplyWork.BuildSendOKReply(b.SendOrder(noAck), null, "ok", null));
+            Assert.True(Wait.Until(() => noAck.State == OrderState.SendOk));
 
             var washed = new Order { AccRec = Acc };
             var id = b.SendOrderfromWashingprice(washed);

@@ -76,10 +76,10 @@ namespace Tests
             Assert.Equal((2, 210d), (summary.ThisQty, summary.ThisAmount));
             Assert.Equal(0, DealReplyData.BuildDealbySummary("0903", 105, 3, 3).ThisAvgPrice);
 
-            var order = new Order { O_Quantity = 5 };
+            var order = new Order { O_Quantity = 5, TradeID = 9, OrderID = 3 };
             order.SetOrderMatch(3, 290, MatchRptType.Summary);
             order.SetOrderMatch(5, 500, MatchRptType.Summary, out DealOrder deal);
-            Assert.Equal((2, 105d, BrokerOrderStatus.FullFilled), (deal.ThisQty, deal.Price, order.OrderStatus));
+            Assert.Equal((2, 105d, BrokerOrderStatus.FullFilled, "9"), (deal.ThisQty, deal.Price, order.OrderStatus, deal.DealNo));
         }
 
         [Fact]

@@ -40,6 +40,7 @@ namespace Tests
             Assert.Equal((BuySell.Sell, OrderEType.Exit), (split.Action, split.Etype));
             Assert.Same(symb.SymbolMod, split.OrderSetting.SymbolMod);
             Assert.Equal(MarketType.TwFut, split.OrderSetting.Market);
+            Assert.EndsWith("AcctInfos=A1|A2, Exch=TAIFEX, MC_Symbol=TXF, SymbolInfos=", split.ToString());
         }
 
         [Fact]

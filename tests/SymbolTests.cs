@@ -38,6 +38,9 @@ namespace Tests
             Assert.Equal((202406, OptionType.Call, 18100d), (strikes.YYYYMM2, strikes.OptType2, strikes.OptStrikPrice2));
             Assert.Equal("TXO.2406 C 18000/2406 C 18100", strikes.SymbolCode);
 
+            var optCross = new Symbol("TXO18000F4/TX1G7");
+            Assert.Equal(("TX1", 202707, OptionType.Call), (optCross.SymbolID2, optCross.YYYYMM2, optCross.OptType2));
+
             var dotted = new Symbol("TXF.2706-2707");
             Assert.Equal((BrokerSymbolSide2.SideIsLeg1, "TXF", 202707), (dotted.Side2, dotted.SymbolID2, dotted.YYYYMM2));
             Assert.Equal("TXF.2706-2707", dotted.SymbolCode);
@@ -54,9 +57,13 @@ namespace Tests
             var tw = new Symbol(MarketType.TwFut, "TAIFEX", CommodityCategory.Future, "TXFH7");
             Assert.Equal(202708, tw.YYYYMM);
             Assert.Equal("TXFH7", tw.O_Code);
+            Assert.Equal(202708, tw.CodeToYM("TXFH27", MonthFormat.mYY, out _));
 
             var foreign = new Symbol("ES.2703.CME");
             Assert.Equal((MarketType.FrFut, "CME", "ES.2703.CME"), (foreign.Market, foreign.M_Exchange, foreign.SymbolCode));
+            var foreignSpread = new Symbol("ES.2703/2706.CME");
+            Assert.Equal(("ES", 202706, MarketType.FrFut), (foreignSpread.SymbolID2, foreignSpread.YYYYMM2, foreignSpread.Market));
+            Assert.Equal("ES.2703/2706.CME", foreignSpread.SymbolCode);
             Assert.Equal((MarketType.TwStk, CommodityCategory.Stock), (new Symbol("2330").Market, new Symbol("2330").Cate));
         }
     }
