@@ -7,7 +7,7 @@ namespace Core.BaseBroker
 {
     /// <summary>
     /// Tracks orders waiting for acknowledgement and orders already working; the polling thread
-    /// starts with the list, in the background.
+    /// starts with the list, in the background, and it and the sends lock _sendingOrders.
     /// </summary>
     public class OrderList
     {
@@ -37,7 +37,9 @@ namespace Core.BaseBroker
         /// </summary>
         public bool SendOrderWork(string key, ref Order order)
         {
-            if (_sendingOrders.AddSendOrder(key, order))
+            bool added;
+            lock (_sendingOrders) added = _sendingOrders.AddSendOrder(key, order);
+            if (added)
             {
                 order.State = OrderState.Sending;
                 order.SendingTime = DateTime.Now;
@@ -61,7 +63,7 @@ namespace Core.BaseBroker
             {
                 ord.OrigOrderKey = key;
                 _workingOrders.AddBrokerOrder(ord);
-                _sendingOrders.RemoveOrder(sendkey);
+                lock (_sendingOrders) _sendingOrders.RemoveOrder(sendkey);
             }
             return ord;
         }
@@ -78,7 +80,7 @@ namespace Core.BaseBroker
         public void CancelOrderWork(string key, ref Order order)
         {
             order.State = OrderState.Canceling;
-            _sendingOrders.AddSendOrder(key, order);
+            lock (_sendingOrders) _sendingOrders.AddSendOrder(key, order);
         }
 
         public bool TryGetWorkOrder(string workkey, out Order order)
@@ -115,7 +117,9 @@ namespace Core.BaseBroker
         {
             while (exsit)
             {
-                foreach (var ord in _sendingOrders.Orders)
+                KeyValuePair<string, Order>[] orders;
+                lock (_sendingOrders) orders = _sendingOrders.Orders.ToArray();
+                foreach (var ord in orders)
                 {
                     if (ord.Value.State == OrderState.Sending &&
                         DateTime.Now - ord.Value.SendingTime > TimeSpan.FromSeconds(5) &&
