@@ -22,9 +22,8 @@ namespace Core.BaseBroker
 
         public override string ToString()
         {
-            // The value labelled Price is the total amount, not the per-unit deal price.
             return String.Format("Time={0}, Price={1}, ThisQty={2}"
-                , Time, ThisAmount, ThisQty);
+                , Time, ThisDealPrice, ThisQty);
         }
 
         /// <summary>

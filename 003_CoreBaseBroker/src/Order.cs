@@ -270,12 +270,12 @@ namespace Core.BaseBroker
         }
 
         /// <summary>
-        /// Static counter with a plain increment, so concurrent construction can hand out the same
-        /// number; uint wraps to 0 after 4294967295.
+        /// Static counter with an atomic increment, so concurrent construction never hands out the
+        /// same number; uint wraps to 0 after 4294967295.
         /// </summary>
         private static UInt32 FetchBrokerOrderSeq()
         {
-            return ++BrokerOrderCount;
+            return System.Threading.Interlocked.Increment(ref BrokerOrderCount);
         }
 
         /// <summary>

@@ -421,7 +421,7 @@ namespace Core.BaseBroker
                 if (dotPos <= 0)
                 {
                     SymbolID2 = SymbolID;
-                    monthPart = leg;
+                    monthPart = leg.TrimStart('.');
                 }
                 else
                 {
