@@ -21,8 +21,7 @@ namespace libOrderVerifyApi
         //登入ARK host
         private bool _isConnected;
         /// <summary>
-        /// Six slots in total across all domains; a seventh resolved address would overflow the
-        /// array and end up reported as false.
+        /// Six slots in total across all domains; resolved addresses past the sixth are not kept.
         /// </summary>
         private string[] _sIP = new string[6];
         private string[] _sPort = new string[6];
@@ -95,6 +94,7 @@ namespace libOrderVerifyApi
                     // slots.
                     foreach (IPAddress IPA in Dns.GetHostEntry(tempValue).AddressList)
                     {
+                        if (i == _sIP.Length) break;
                         _sIP[i] = IPA.ToString();
                         _sPort[i] = sPort;
                         i++;
@@ -166,7 +166,8 @@ namespace libOrderVerifyApi
         }
 
         /// <summary>
-        /// One timer per broker number; starting again stops the old timer and replaces it.
+        /// One timer per broker number; starting again stops and disposes the old timer and
+        /// replaces it.
         /// </summary>
         private void StartMDCApiFunOpenStartTimeout(UserInfo user, int waitMS = 50 * 1000)
         {
@@ -175,6 +176,7 @@ namespace libOrderVerifyApi
                 if (_mdcApiTimers.TryGetValue(user.BrokerNo, out Timer existsTimer))
                 {
                     existsTimer.Change(Timeout.Infinite, Timeout.Infinite); // 停止計時
+                    existsTimer.Dispose();
                 }
                 var time = new Timer(new TimerCallback(Timer_MDCApiFunOpenStartTimeout), user, waitMS, Timeout.Infinite);
                 _mdcApiTimers[user.BrokerNo] = time;
@@ -188,6 +190,7 @@ namespace libOrderVerifyApi
                 if (_mdcApiTimers.TryGetValue(brokerNo, out Timer existsTimer))
                 {
                     existsTimer.Change(Timeout.Infinite, Timeout.Infinite); // 停止計時
+                    existsTimer.Dispose();
                     _mdcApiTimers.Remove(brokerNo);
                 }
             }
@@ -242,7 +245,13 @@ namespace libOrderVerifyApi
                 default:
                     {
                         UserInfo user = new UserInfo(sAccount, sPass, sBrokerNo);
-                        Timer1 = new Timer(new TimerCallback(FunReLoginArkServer), user, 10 * 1000, Timeout.Infinite);
+                        // The pending retry is disposed and replaced under the lock, so two events at
+                        // once leave one retry.
+                        lock (_mdcApiTimerLock)
+                        {
+                            Timer1?.Dispose();
+                            Timer1 = new Timer(new TimerCallback(FunReLoginArkServer), user, 10 * 1000, Timeout.Infinite);
+                        }
                         break;
                     }
             }
