@@ -227,7 +227,7 @@ namespace libOrderVerifyApi
         {
             // A new connect event cancels any retry that is still pending before a new one might
             // be scheduled.
-            Timer1?.Change(Timeout.Infinite, Timeout.Infinite); // 停止計時
+            lock (_mdcApiTimerLock) Timer1?.Change(Timeout.Infinite, Timeout.Infinite); // 停止計時
             StopMDCApiFuncOpenStartTimeout(sBrokerNo);
             // Only state 5 counts as connected; any other state clears the flag.
             _isConnected = (iState == 5);
