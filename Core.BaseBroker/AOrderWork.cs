@@ -9,9 +9,9 @@ namespace Core.BaseBroker
     {
         public DateTime ReceivedTime { get; private set; }
 
-        public AOrderWork(DateTime recivedTime)
+        public AOrderWork(DateTime receivedTime)
         {
-            this.ReceivedTime = recivedTime;
+            this.ReceivedTime = receivedTime;
         }
 
         /// <summary>

@@ -27,7 +27,7 @@ namespace Core.BaseBroker
     /// </summary>
     struct TWorkOrder
     {
-        public EWorK work;
+        public EWork work;
         public Order order;
         public AccRec acc;
     }

@@ -287,7 +287,7 @@ namespace Core.BaseBroker
             {
                 switch (worder.work)
                 {
-                    case EWorK.Send:
+                    case EWork.Send:
                         // CanSendOrder is read when the item is taken, not when it was queued.
                         // Work queued before a disconnect or SetBrokerClosing is therefore
                         // refused.
@@ -305,7 +305,7 @@ namespace Core.BaseBroker
                         }
                         break;
                     #region 刪單作業
-                    case EWorK.Cancel:
+                    case EWork.Cancel:
                         if (CanSendOrder)
                         {
                             InfoLog("執行刪單作業");
@@ -318,7 +318,7 @@ namespace Core.BaseBroker
                         }
                         break;
                     #endregion
-                    case EWorK.QueryOrder:
+                    case EWork.QueryOrder:
                         if (CanSendOrder)
                         {
                             InfoLog("執行委託查詢");
@@ -329,7 +329,7 @@ namespace Core.BaseBroker
                             InfoLog("Broker執行斷線中，不接受委託查詢");
                         }
                         break;
-                    case EWorK.QueryInventory:
+                    case EWork.QueryInventory:
                         if (CanSendOrder)
                         {
                             InfoLog("執行庫存查詢");
@@ -340,7 +340,7 @@ namespace Core.BaseBroker
                             InfoLog("Broker執行斷線中，不接受庫存查詢");
                         }
                         break;
-                    case EWorK.CancelAll:
+                    case EWork.CancelAll:
                         InfoLog("執行清除委託");
                         // Runs regardless of CanSendOrder.
                         doCancelAllOrder();
@@ -442,15 +442,15 @@ namespace Core.BaseBroker
             // 14:05 gives 1405, matching the hhmm form of the bounds. Bounds are exclusive, so
             // exactly 0800 or 2200 does not connect, and equal bounds never match. When begin is
             // greater than end the window wraps past midnight: for 2300~0600, 0130 qualifies.
-            int akt = DateTime.Now.Hour * 100 + DateTime.Now.Minute;
+            int now = DateTime.Now.Hour * 100 + DateTime.Now.Minute;
 
             // 0800 ~ 2200 (區間內有效)
             // 2300 ~ 0600 (區間外有效)
             // 0400 ~ 0300 (區間外有效)
             // 0300 ~ 0400 (區間內有效)
             bool jobOk =
-                (_jobBgn < _jobEnd && _jobBgn < akt && akt < _jobEnd) ||
-                (_jobBgn > _jobEnd && (akt > _jobBgn || akt < _jobEnd));
+                (_jobBgn < _jobEnd && _jobBgn < now && now < _jobEnd) ||
+                (_jobBgn > _jobEnd && (now > _jobBgn || now < _jobEnd));
             //進行連線
             if (jobOk)
             {
@@ -560,7 +560,7 @@ namespace Core.BaseBroker
         public string SendOrder(Order order)
         {
             TWorkOrder worder = default(TWorkOrder);
-            worder.work = EWorK.Send;
+            worder.work = EWork.Send;
             worder.order = order;
             // An existing RegID is kept, so a resent order keeps its id. New ids are orderKey, a
             // value between -32766 and 32766, followed by a running counter. With orderKey "1234",
@@ -595,20 +595,20 @@ namespace Core.BaseBroker
 
         public string SendOrderfromWashingprice(Order order)
         {
-            TWorkOrder worker = default(TWorkOrder);
-            worker.work = EWorK.Send;
-            worker.order = order;
+            TWorkOrder worder = default(TWorkOrder);
+            worder.work = EWork.Send;
+            worder.order = order;
             // Shares the counter with SendOrder, so ids stay distinct across both queues.
             if (string.IsNullOrEmpty(order.RegID))
                 order.RegID = string.Format("{0}{1}", orderKey, ++regid);
-            wpQueue.Enqueue(worker);
+            wpQueue.Enqueue(worder);
             return order.RegID;
         }
 
         public bool CancelOrder(Order order)
         {
             TWorkOrder workOrder = default(TWorkOrder);
-            workOrder.work = EWorK.Cancel;
+            workOrder.work = EWork.Cancel;
             workOrder.order = order;
 
             conQueue.Enqueue(workOrder);
@@ -631,7 +631,7 @@ namespace Core.BaseBroker
         public bool CancelOrderFromWashingprice(Order order)
         {
             TWorkOrder workOrder = default(TWorkOrder);
-            workOrder.work = EWorK.Cancel;
+            workOrder.work = EWork.Cancel;
             workOrder.order = order;
 
             wpQueue.Enqueue(workOrder);
@@ -677,7 +677,7 @@ namespace Core.BaseBroker
         public virtual bool CancelAllOrder()
         {
             TWorkOrder workOrder = default(TWorkOrder);
-            workOrder.work = EWorK.CancelAll;
+            workOrder.work = EWork.CancelAll;
             conQueue.Enqueue(workOrder);
             return true;
         }
@@ -762,7 +762,7 @@ namespace Core.BaseBroker
         public void QueryInventory(AccRec acc)
         {
             TWorkOrder worder = default(TWorkOrder);
-            worder.work = EWorK.QueryInventory;
+            worder.work = EWork.QueryInventory;
             worder.acc = acc;
             wpQueue.Enqueue(worder);
         }
@@ -774,7 +774,7 @@ namespace Core.BaseBroker
         public void QueryOrder(AccRec acc)
         {
             TWorkOrder worder = default(TWorkOrder);
-            worder.work = EWorK.QueryOrder;
+            worder.work = EWork.QueryOrder;
             worder.acc = acc;
 
             wpQueue.Enqueue(worder);

@@ -6,10 +6,10 @@ namespace Core.BaseBroker
    /// </summary>
    public struct Conversion
    {
-      public Conversion(string bef, string aft)
+      public Conversion(string before, string after)
       {
-         Before = bef;
-         After = aft;
+         Before = before;
+         After = after;
       }
 
       public string Before { get; }

@@ -31,7 +31,7 @@ namespace Core.BaseBroker
     /// <summary>
     /// Kinds of broker work requests.
     /// </summary>
-    internal enum EWorK
+    internal enum EWork
     {
         Send,
         Cancel,

@@ -16,13 +16,13 @@ namespace Core.BaseBroker
         /// <summary>
         /// Clearing the flag lets the polling loop end on its next pass.
         /// </summary>
-        ~OrderList() { exsit = false; }
+        ~OrderList() { exist = false; }
         WorkingOrders _sendingOrders = new WorkingOrders();
         WorkingOrders _workingOrders = new WorkingOrders();
         public delegate void SendingOrderTimeout(Order order);
         public event SendingOrderTimeout OnSendingOrderTimeout;
         public List<Order> TimeoutOrders = new List<Order>();
-        bool exsit = true;
+        bool exist = true;
         public WorkingOrders SendOrders
         {
             get { return _sendingOrders; }
@@ -115,7 +115,7 @@ namespace Core.BaseBroker
         /// </summary>
         private void checkSendingOrders_Onthread()
         {
-            while (exsit)
+            while (exist)
             {
                 KeyValuePair<string, Order>[] orders;
                 lock (_sendingOrders) orders = _sendingOrders.Orders.ToArray();

@@ -31,15 +31,15 @@ namespace Core.BaseBroker
         private Dictionary<string, Action> _unmappedReplyReports = new Dictionary<string, Action>();
         private Dictionary<string, List<Action>> _unmappedMatchReports = new Dictionary<string, List<Action>>();
 
-        private Thread _timoutThread;
+        private Thread _timeoutThread;
         public delegate void SendingOrderTimeout(Order order);
         public event SendingOrderTimeout OnSendingOrderTimeout;
         public OrderManager()
         {
             // Background thread, so it does not keep the process alive; the loop never exits.
-            _timoutThread = new Thread( Thread_CheckTimeoutOrder );
-            _timoutThread.IsBackground = true;
-            _timoutThread.Start();
+            _timeoutThread = new Thread( Thread_CheckTimeoutOrder );
+            _timeoutThread.IsBackground = true;
+            _timeoutThread.Start();
         }
         
         /// <summary>

@@ -33,10 +33,10 @@ namespace Core.BaseBroker
       /// <returns></returns>
       public virtual bool LoadCert(params string[] subjectNames)
       {
-         var l = new List<string>(subjectNames);
-         if (l.Count > 1)
+         var names = new List<string>(subjectNames);
+         if (names.Count > 1)
          {
-            return LoadCert(l[0], l.Skip(1).ToArray());
+            return LoadCert(names[0], names.Skip(1).ToArray());
          }
          return false;
       }
@@ -156,12 +156,11 @@ namespace Core.BaseBroker
       {
          var content = new ContentInfo(messageBytes);
          // When detached is true, the signature carries no copy of the signed text.
-         var file = new SignedCms(content, IsDetachContent_);
+         var signedCms = new SignedCms(content, IsDetachContent_);
 
-         file.ComputeSignature(Signer_);
+         signedCms.ComputeSignature(Signer_);
 
-         byte[] encoded = file.Encode();
-         return encoded;
+         return signedCms.Encode();
       }
       //驗證簽章
       private void TestVerify(string signedBase64, byte[] messageBytes)

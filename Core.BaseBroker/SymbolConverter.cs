@@ -61,20 +61,20 @@ namespace Core.BaseBroker
       {
          // Each child element of the root is one entry, comments are skipped; a missing FenviviaID
          // or BrokerID stays empty.
-         foreach (XmlNode cn in data.DocumentElement.ChildNodes)
+         foreach (XmlNode node in data.DocumentElement.ChildNodes)
          {
-            if (cn.NodeType != XmlNodeType.Element) continue;
+            if (node.NodeType != XmlNodeType.Element) continue;
             var item = new SymbolConvertInfo();
-            foreach (XmlNode item1 in cn.ChildNodes)
+            foreach (XmlNode child in node.ChildNodes)
             {
-               switch (item1.Name)
+               switch (child.Name)
                {
                   case "FenviviaID":
                      // An empty element has no FirstChild and throws, failing the whole load.
-                     item.FenviviaID = item1.FirstChild.Value;
+                     item.FenviviaID = child.FirstChild.Value;
                      break;
                   case "BrokerID":
-                     item.BrokerID = item1.FirstChild.Value;
+                     item.BrokerID = child.FirstChild.Value;
                      break;
                }
             }

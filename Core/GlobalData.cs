@@ -23,7 +23,7 @@ namespace Core
         {
             if (_entity == null)
             {
-                lock (_dlobalDataLocker)
+                lock (_globalDataLocker)
                 {
                     // Checked again inside the lock because another thread may have created the
                     // instance while this one waited; without it two instances could exist.
@@ -37,7 +37,7 @@ namespace Core
             return _entity;
         }
 
-        static object _dlobalDataLocker = new object();
+        static object _globalDataLocker = new object();
 
 
     }

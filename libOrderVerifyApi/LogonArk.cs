@@ -32,7 +32,7 @@ namespace libOrderVerifyApi
         /// Never advanced here, so every logon and retry uses the first resolved address.
         /// </summary>
         private int _IPIdx;
-        private Timer Timer1;
+        private Timer _retryTimer;
 
         // MDCApiFunOpenStromeTimeout 是否正常被呼叫 & 被刪除
         private Dictionary<string, Timer> _mdcApiTimers = new Dictionary<string, Timer>();
@@ -44,7 +44,7 @@ namespace libOrderVerifyApi
             {
                 return;
             }
-            _bLoadDLL = FunInitalApi();
+            _bLoadDLL = FunInitialApi();
         }
 
         #region 開啟、登入、連線
@@ -178,12 +178,12 @@ namespace libOrderVerifyApi
                     existsTimer.Change(Timeout.Infinite, Timeout.Infinite); // 停止計時
                     existsTimer.Dispose();
                 }
-                var time = new Timer(new TimerCallback(Timer_MDCApiFunOpenStartTimeout), user, waitMS, Timeout.Infinite);
-                _mdcApiTimers[user.BrokerNo] = time;
+                var timer = new Timer(new TimerCallback(Timer_MDCApiFunOpenStartTimeout), user, waitMS, Timeout.Infinite);
+                _mdcApiTimers[user.BrokerNo] = timer;
             }
         }
 
-        private void StopMDCApiFuncOpenStartTimeout(string brokerNo)
+        private void StopMDCApiFunOpenStartTimeout(string brokerNo)
         {
             lock (_mdcApiTimerLock)
             {
@@ -209,7 +209,7 @@ namespace libOrderVerifyApi
             EvOnConnect(-98, "連線逾時", user.Account, user.Password, user.BrokerNo);
         }
 
-        private bool FunInitalApi()
+        private bool FunInitialApi()
         {
             try
             {
@@ -227,8 +227,8 @@ namespace libOrderVerifyApi
         {
             // A new connect event cancels any retry that is still pending before a new one might
             // be scheduled.
-            lock (_mdcApiTimerLock) Timer1?.Change(Timeout.Infinite, Timeout.Infinite); // 停止計時
-            StopMDCApiFuncOpenStartTimeout(sBrokerNo);
+            lock (_mdcApiTimerLock) _retryTimer?.Change(Timeout.Infinite, Timeout.Infinite); // 停止計時
+            StopMDCApiFunOpenStartTimeout(sBrokerNo);
             // Only state 5 counts as connected; any other state clears the flag.
             _isConnected = (iState == 5);
             OnLogonState?.Invoke(sAccount, sPass, sBrokerNo, iState, sMsg);
@@ -249,8 +249,8 @@ namespace libOrderVerifyApi
                         // once leave one retry.
                         lock (_mdcApiTimerLock)
                         {
-                            Timer1?.Dispose();
-                            Timer1 = new Timer(new TimerCallback(FunReLoginArkServer), user, 10 * 1000, Timeout.Infinite);
+                            _retryTimer?.Dispose();
+                            _retryTimer = new Timer(new TimerCallback(FunReLoginArkServer), user, 10 * 1000, Timeout.Infinite);
                         }
                         break;
                     }

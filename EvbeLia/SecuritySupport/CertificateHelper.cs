@@ -69,9 +69,9 @@ namespace EvbeLia.SecuritySupport
             // The default is UTF-16 here, so a verifier must decode the content with the same
             // encoding to recover the text.
             encoding = encoding ?? Encoding.Unicode;
-            var b1 = encoding.GetBytes(plaintext);
-            var b2 = PKCS7_Sign(cert, b1);
-            return Convert.ToBase64String(b2);
+            var plainBytes = encoding.GetBytes(plaintext);
+            var signedBytes = PKCS7_Sign(cert, plainBytes);
+            return Convert.ToBase64String(signedBytes);
         }
         private static byte[] PKCS7_Sign(X509Certificate2 cert, byte[] plain)
         {
