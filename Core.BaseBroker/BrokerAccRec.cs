@@ -189,7 +189,6 @@ namespace Core.BaseBroker
         public static AccRec FetchAccRec(AccMarket type, string branchNo, string accNo, string subNo, string accName)
         {
             var param = GenerateAccParam(type, branchNo, accNo, subNo, accName);
-            FetchAccRec(param);
             return FetchAccRec(param);
         }
         /// <summary>
@@ -248,7 +247,7 @@ namespace Core.BaseBroker
         }
 
         /// <summary>
-        /// Construct function( 若要建構請呝叫 FetchAccRec )
+        /// Construct function( 若要建構請呼叫 FetchAccRec )
         /// </summary>
         private AccRec(AccRecParams param)
         {

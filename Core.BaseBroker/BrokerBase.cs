@@ -162,7 +162,7 @@ namespace Core.BaseBroker
         /// <summary>
         /// 用來產生堅守不會重複的類型
         /// </summary>
-        private string orderKey = (BitConverter.ToInt64(Guid.NewGuid().ToByteArray(), 0) % 32767).ToString();
+        private string orderKey = (BitConverter.ToInt64(Guid.NewGuid().ToByteArray(), 0) % short.MaxValue).ToString();
         #endregion
 
         #region worker thread
@@ -491,7 +491,7 @@ namespace Core.BaseBroker
         }
 
         /// <summary>
-        /// 回報連線狀態，當連線狀態變化時呝叫由子類呼叫 OnConnectionState
+        /// 回報連線狀態，當連線狀態變化時呼叫由子類呼叫 OnConnectionState
         /// </summary>
         protected void doConnectionState(StateFlag flag, string message)
         {
@@ -781,7 +781,7 @@ namespace Core.BaseBroker
         }
 
         /// <summary>
-        /// 將目前訂閱的帳戶的Order資訊回報時呝叫
+        /// 將目前訂閱的帳戶的Order資訊回報時呼叫
         /// </summary>
         protected void onQueryOrderReply(Order[] orders)
         {

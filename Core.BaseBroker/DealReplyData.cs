@@ -17,7 +17,7 @@ namespace Core.BaseBroker
         /// unit, e.g. amount 300 over qty 3 gives 100.
         /// </summary>
         public double ThisAvgPrice { get { return 
-            ThisQty == 0 ? 0 : (double)ThisAmount / ThisQty;
+            ThisQty == 0 ? 0 : ThisAmount / ThisQty;
         } }
 
         public override string ToString()

@@ -171,7 +171,6 @@ namespace Core.BaseBroker
          newSignedCms.Decode(decoded);
          // True checks only the signature, not the certificate chain.
          newSignedCms.CheckSignature(true);
-         var result = Encoding.Unicode.GetString(newSignedCms.ContentInfo.Content);
       }
 
       private string Base64Encode(byte[] encoded)

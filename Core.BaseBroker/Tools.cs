@@ -46,7 +46,7 @@ namespace Core.BaseBroker
                 // message.
                 if (ex.InnerException != null)
                     ex = ex.InnerException;
-                return "asmb->CreateInstance fail: " + className + "\r\nMsg=" + ex.Message + "\r\n" + ex.StackTrace.ToString( );
+                return "asmb->CreateInstance fail: " + className + "\r\nMsg=" + ex.Message + "\r\n" + ex.StackTrace;
             }
             return "Cannot create object: " + className;
         }

@@ -20,10 +20,10 @@ namespace Core.PELRATOR
         }
         private string GenerateShortGuid()
         {
-            // The first 8 bytes of a new Guid read as a signed long, then % 2147483647
-            // (int.MaxValue); C# remainder keeps the sign, so the key ranges from -2147483646 to
+            // The first 8 bytes of a new Guid read as a signed long, then % int.MaxValue;
+            // C# remainder keeps the sign, so the key ranges from -2147483646 to
             // 2147483646 and may start with '-'. Keys are random, so two orders can share one.
-            return (BitConverter.ToInt64(Guid.NewGuid().ToByteArray(), 0) % 2147483647).ToString();
+            return (BitConverter.ToInt64(Guid.NewGuid().ToByteArray(), 0) % int.MaxValue).ToString();
         }
     }
 
@@ -181,7 +181,7 @@ namespace Core.PELRATOR
 
         private string GenerateShortGuid()
         {
-            return (BitConverter.ToInt64(Guid.NewGuid().ToByteArray(), 0) % 2147483647).ToString();
+            return (BitConverter.ToInt64(Guid.NewGuid().ToByteArray(), 0) % int.MaxValue).ToString();
         }
 
     }
